@@ -147,6 +147,16 @@ namespace AlsaVia.ReadinessChecker
     }
 
     /// <summary>
+    /// Outcome of one check; a single Fail makes ScanReport.HasFail true.
+    /// </summary>
+    internal enum CheckStatus
+    {
+        Pass,
+        Warning,
+        Fail
+    }
+
+    /// <summary>
     /// One requirement check as shown in the window and in exported reports; fields stay writable
     /// after construction.
     /// </summary>
