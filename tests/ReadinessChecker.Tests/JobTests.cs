@@ -47,6 +47,30 @@ namespace AlsaVia.ReadinessChecker.Tests
             Assert.True(Regex.Matches(content, @"/Type\s*/Page(?!s)").Count >= 2);
         }
 
+        [Fact]
+        public void JsonEscapesStringsAndKeepsInvariantNumbersUnderAHungarianCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("hu-HU");
+            try
+            {
+                var report = TestHost.ScanWith(null);
+                report.Facts.RamGb = 15.5;
+                report.Checks[0].Details = "\"C:\\Program Files\"\r\n\tvége";
+                string path = Path.Combine(TestHost.TempDir(), "out.json");
+                ReportWriters.WriteJson(path, report);
+
+                var json = XElement.Load(JsonReaderWriterFactory.CreateJsonReader(File.ReadAllBytes(path), XmlDictionaryReaderQuotas.Max));
+                Assert.Equal("15.5", json.Element("Facts").Element("RamGb").Value);
+                Assert.Equal(report.Checks[0].Details, json.Element("Checks").Elements().First().Element("Details").Value);
+                Assert.Equal(report.CreatedAt.ToString("s", System.Globalization.CultureInfo.InvariantCulture), json.Element("CreatedAt").Value);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
         [Theory]
         [InlineData("out.txt")]
         [InlineData("out.pdf")]
