@@ -110,7 +110,7 @@ namespace AlsaVia.ReadinessChecker.Tests
         [Fact]
         public void MainWindowShowsEveryCheckAndSavesThePdf()
         {
-            TestHost.ScanWith(File.ReadAllText(TestHost.ExampleHost));
+            System.Environment.SetEnvironmentVariable("WINDOWS_HOST_FILE", TestHost.ExampleHost);
             using (var form = new MainForm())
             {
                 var items = TestHost.Find<ListView>(form).Items.Cast<ListViewItem>().ToList();
