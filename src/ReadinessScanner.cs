@@ -154,9 +154,9 @@ namespace AlsaVia.ReadinessChecker
                 {
                     double bytes = ToDouble(Value(cs, "TotalPhysicalMemory"));
                     // Bytes to binary gigabytes: 17,179,869,184 bytes gives exactly 16.0, so the
-                    // 16 and 32 GB thresholds compare against GiB, and installed RAM reported
-                    // slightly under the nominal size can fall below a threshold.
-                    facts.RamGb = bytes / 1024.0 / 1024.0 / 1024.0;
+                    // 16 and 32 GB thresholds compare against GiB. TotalPhysicalMemory is the usable
+                    // memory, slightly under the installed size, so it is rounded up to whole GB.
+                    facts.RamGb = Math.Ceiling(bytes / 1024.0 / 1024.0 / 1024.0);
                 }
             }
             catch

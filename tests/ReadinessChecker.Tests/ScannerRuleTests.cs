@@ -25,10 +25,11 @@ namespace AlsaVia.ReadinessChecker.Tests
         }
 
         [Theory]
-        [InlineData("2", "4", 8052023296L, "4 magnál kevesebb CPU", "8 GB alatti RAM")]
-        [InlineData("4", "8", 8589934592L, "Legalább 4 CPU mag", "8 GB RAM")]
+        // The OS reports usable memory, slightly under the installed 4, 8 and 16 GB.
+        [InlineData("2", "4", 4185403392L, "4 magnál kevesebb CPU", "8 GB alatti RAM")]
+        [InlineData("4", "8", 8469393408L, "Legalább 4 CPU mag", "8 GB RAM")]
         // Two sockets of 4 cores sum to 8.
-        [InlineData("4\nNumberOfLogicalProcessors=8\n" + Cimv2 + "Win32_Processor]\nNumberOfCores=4", "8", 17179869184L, "8 vagy több CPU mag", "16 GB vagy több RAM")]
+        [InlineData("4\nNumberOfLogicalProcessors=8\n" + Cimv2 + "Win32_Processor]\nNumberOfCores=4", "8", 17045651456L, "8 vagy több CPU mag", "16 GB vagy több RAM")]
         [InlineData("8", "16", 34359738368L, "8 vagy több CPU mag", "32 GB vagy több RAM")]
         public void ProcessorAndMemoryThresholds(string cores, string logical, long ramBytes, string cpuSummary, string memorySummary)
         {
