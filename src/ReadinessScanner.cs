@@ -204,19 +204,19 @@ namespace AlsaVia.ReadinessChecker
                         // Media type codes: 3 HDD, 4 SSD, 5 SCM; any other value, including
                         // unspecified 0, shows as unknown. SCM counts as SSD for the SSD flag on
                         // the next lines.
-                        string media2 = media == 4 ? "SSD" : media == 3 ? "HDD" : media == 5 ? "SCM" : "ismeretlen";
+                        string mediaText = media == 4 ? "SSD" : media == 3 ? "HDD" : media == 5 ? "SCM" : "ismeretlen";
                         // Bus type 17 is NVMe in MSFT_PhysicalDisk.
-                        string bus2 = bus == 17 ? "NVMe" : "";
+                        string busText = bus == 17 ? "NVMe" : "";
                         if (media == 4 || media == 5) facts.HasSsd = true;
                         if (bus == 17) facts.HasNvme = true;
 
                         // The name is also searched, so a disk whose media type is unknown but
                         // whose model contains "SSD" or "NVMe" still sets the flags.
-                        string text = (name + " " + media2 + " " + bus2).ToUpperInvariant();
+                        string text = (name + " " + mediaText + " " + busText).ToUpperInvariant();
                         if (text.IndexOf("SSD", StringComparison.OrdinalIgnoreCase) >= 0) facts.HasSsd = true;
                         if (text.IndexOf("NVME", StringComparison.OrdinalIgnoreCase) >= 0) facts.HasNvme = true;
 
-                        descriptions.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} ({3:0} GB)", name, media2, bus2, sizeGb).Trim());
+                        descriptions.Add(string.Format(CultureInfo.InvariantCulture, "{0} {1} {2} ({3:0} GB)", name, mediaText, busText, sizeGb).Trim());
                     }
                 }
             }
